@@ -709,7 +709,7 @@ namespace ConsolidatorPlugin
 					// an empty string is shown when the service sends no messages.
 					if ((int)loginResult.Status == 0)
 					{
-						string result = loginResult.Messages != null ? loginResult.Messages[0].ErrorMessage : "";
+						string result = loginResult.Messages != null && loginResult.Messages.Count > 0 ? loginResult.Messages[0].ErrorMessage : "";
 						smartParagraph.Inlines.Add(header);
 
 						smartParagraph.Inlines.Add(newLine);
