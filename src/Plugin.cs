@@ -58,6 +58,7 @@ namespace ConsolidatorPlugin
 
 		void OnTerminalPreSend(object sender, TerminalEventArgs e)
 		{
+			handler.HandleInputCommand(e);
 			Hyperlink previousLink = new Hyperlink(new Run("Previous"));
 			previousLink.Click += requestTransactionsPrevious;
 			Hyperlink nextLink = new Hyperlink(new Run("Next"));
