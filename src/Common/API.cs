@@ -31,7 +31,7 @@ namespace ConsolidatorPlugin.Common
 
 
 
-    private static string EndPoint = "https://consolidatorapp.example/";
+    private static string EndPoint = Environment.GetEnvironmentVariable("CONSOLIDATOR_ENDPOINT") ?? "https://consolidatorapp.example/";
 
     /// <summary>
     /// Sends postData as UTF-8 form data and returns the whole reply body; timeout is in
