@@ -514,9 +514,9 @@ namespace ConsolidatorPlugin
 		private int requestTransactionsNumber(string token, TerminalEventArgs e)
 		{
 			string requestBody = string.Format("token={0}", token);
-			// The service must return a bare integer, because int.Parse throws on any other text,
-			// including an authentication message.
-			int number = int.Parse(API.HTTP_POST(API.CREDIT_CONTROLLER, API.REQUEST_NUMBER_TRANSACTIONS_ACTION, requestBody, 60000));
+			// Any reply that is not a bare integer, such as an authentication message, counts as 0;
+			// the transactions request that follows then shows the message.
+			int.TryParse(API.HTTP_POST(API.CREDIT_CONTROLLER, API.REQUEST_NUMBER_TRANSACTIONS_ACTION, requestBody, 60000), out int number);
 
 			return number;
 		}

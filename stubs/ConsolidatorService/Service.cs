@@ -121,7 +121,7 @@ namespace ConsolidatorService
                return user == null ? NeedAuthentication
                                    : string.Format(CultureInfo.InvariantCulture, "Available credit: {0:0.00} {1}", agency.Credit, agency.Currency);
             case "Credit/RequestNumberTransactions":
-               return user == null ? "0" : agency.Transactions.Count.ToString();
+               return user == null ? NeedAuthentication : agency.Transactions.Count.ToString();
             case "Credit/RequestTransactions":
                // Pages of 10 from position 1, newest first.
                return user == null ? NeedAuthentication

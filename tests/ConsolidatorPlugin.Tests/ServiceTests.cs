@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using ConsolidatorPlugin.Common;
 using Newtonsoft.Json;
 using Xunit;
@@ -93,7 +94,10 @@ namespace ConsolidatorPlugin.Tests
       {
          Assert.Contains("Need", API.HTTP_POST(API.RESERVATION_CONTROLLER, API.ISSUE_TICKET_ACTION, "token=expired&pnr=ABC123&pcc=7TX1"));
          Assert.Contains("Need", API.HTTP_POST(API.CREDIT_CONTROLLER, API.REQUEST_BALANCE_ACTION, "token="));
-         Assert.Equal(0, int.Parse(API.HTTP_POST(API.CREDIT_CONTROLLER, API.REQUEST_NUMBER_TRANSACTIONS_ACTION, "token=")));
+         // TCTRANSACTIONS counts the transactions first: the refusal counts as none, so the page
+         // request that follows shows it.
+         var count = typeof(Plugin).GetMethod("requestTransactionsNumber", BindingFlags.NonPublic | BindingFlags.Instance);
+         Assert.Equal(0, count.Invoke(new Plugin(), new object[] { "", null }));
          Assert.Contains("Need", API.HTTP_POST(API.CREDIT_CONTROLLER, API.REQUEST_TRANSACTIONS_ACTION, "token=&position=1"));
       }
    }
