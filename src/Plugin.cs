@@ -689,7 +689,7 @@ namespace ConsolidatorPlugin
 			// Otherwise only the version message is returned and token stays empty.
 			if (versionOk)
 			{
-				string requestBody = string.Format("username={0}&password={1}&pcc={2}", username, password, pcc);
+				string requestBody = string.Format("username={0}&password={1}&pcc={2}", Uri.EscapeDataString(username), Uri.EscapeDataString(password), Uri.EscapeDataString(pcc));
 
 				Login loginResult = null;
 
