@@ -166,6 +166,7 @@ namespace ConsolidatorPlugin
 				// replaced by logout or by a context change gives an empty token.
 				tokenGlobal = login.TokenGlobal;
 
+				positionGlobal = 1;
 				requestTransactions(tokenGlobal, positionGlobal, e);
 				tmpCommandHandled = true;
 			}
@@ -425,8 +426,10 @@ namespace ConsolidatorPlugin
 							Run header = Header();
 
 							smartParagraph.Inlines.Add(header);
+							smartParagraph.Inlines.Add(NewLine());
+							smartParagraph.Inlines.Add(NeedAuthentication());
 						}
-						if (result.Contains("PassengerName"))
+						else if (result.Contains("PassengerName"))
 						{
 							Run header = Logged();
 
@@ -651,8 +654,7 @@ namespace ConsolidatorPlugin
 
 		void requestTransactionsNext(object sender, EventArgs e)
 		{
-			// The page index is kept in plugin state, so paging continues from the last page
-			// viewed, and TCTRANSACTIONS does not reset it.
+			// The page index is kept in plugin state; TCTRANSACTIONS sets it back to the first page.
 			positionGlobal++;
 
 			SmartParagraph smartParagraph = buildTransactions(tokenGlobal, positionGlobal);

@@ -51,12 +51,15 @@ namespace ConsolidatorPlugin.Common
       StreamReader reader = null;
       try
       {
-        request.GetRequestStream().Write(postBytes, 0, postBytes.Length);
+        using (Stream requestStream = request.GetRequestStream())
+        {
+          requestStream.Write(postBytes, 0, postBytes.Length);
+        }
         stream = request.GetResponse().GetResponseStream();
         reader = new StreamReader(stream);
         output = reader.ReadToEnd();
       }
-      catch (WebException ex)
+      catch (Exception ex)
       {
         if (stream != null)
         {
@@ -66,8 +69,7 @@ namespace ConsolidatorPlugin.Common
         {
           reader.Dispose();
         }
-        // Streams are disposed before the WebException is rethrown; other exception types skip
-        // this cleanup.
+        // Streams are disposed before any exception is rethrown.
         throw ex;
       }
       
