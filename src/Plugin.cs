@@ -708,9 +708,9 @@ namespace ConsolidatorPlugin
 
 				if (loginResult != null)
 				{
-					// A Status of 0 means a rejected login. Only the first message is shown, and
+					// A Status of ERROR means a rejected login. Only the first message is shown, and
 					// an empty string is shown when the service sends no messages.
-					if ((int)loginResult.Status == 0)
+					if (loginResult.Status == Helper.StatusType.ERROR)
 					{
 						string result = loginResult.Messages != null && loginResult.Messages.Count > 0 ? loginResult.Messages[0].ErrorMessage : "";
 						smartParagraph.Inlines.Add(header);
