@@ -74,35 +74,35 @@ namespace ConsolidatorPlugin
 
 			// Spaces are removed before matching, so "TC SON/ABC" and "TCSON/ABC" give the same
 			// result, and every pattern below is tested against the compacted text.
-			string pnrSearch = e.TerminalEntry.Replace(" ", string.Empty);
+			string entry = e.TerminalEntry.Replace(" ", string.Empty);
 			// Accepts TCTKP or TCTKPDTDAD, optionally followed by /CC with VI, 10 to 20 digits, /D
 			// and 4 digits, and /XP with an amount of one or two decimals. For example
 			// TCTKP/CCVI4111111111/D1225/XP12.50 gives ccfop "VI4111111111/D1225" and xp "12.50".
-			Match issueTicket = Regex.Match(pnrSearch, @"^TCTKP(?:DTDAD)?(?:(?:\/CC(?<ccfop>VI[0-9]{10,20}\/D[0-9]{4}))?(?:\/XP(?<xp>[0-9]+\.[0-9]{1,2}))?)?$", RegexOptions.IgnoreCase);
+			Match issueTicket = Regex.Match(entry, @"^TCTKP(?:DTDAD)?(?:(?:\/CC(?<ccfop>VI[0-9]{10,20}\/D[0-9]{4}))?(?:\/XP(?<xp>[0-9]+\.[0-9]{1,2}))?)?$", RegexOptions.IgnoreCase);
 			// The slash after TCSON is optional, so TCSON/JOHNDOE and TCSONJOHNDOE both capture
 			// JOHNDOE. With no end anchor, the capture stops at the first character outside the
 			// class and anything after it is ignored.
-			Match sonCommand = Regex.Match(pnrSearch, @"^TCSON\/?(?<username>[A-Z-a-z0-9.@_-]+)", RegexOptions.IgnoreCase);
-			Match transactionsCommand = Regex.Match(pnrSearch, @"^TCTRANSACTIONS$", RegexOptions.IgnoreCase);
-			Match availableCommand = Regex.Match(pnrSearch, @"^TCCREDIT$", RegexOptions.IgnoreCase);
-			Match sofSimpleCommand = Regex.Match(pnrSearch, @"^TCSOF$", RegexOptions.IgnoreCase);
-			Match sofExtendedCommand = Regex.Match(pnrSearch, @"^TCSOF/(?<username>.*)", RegexOptions.IgnoreCase);
-			Match helpVersionCommand = Regex.Match(pnrSearch, @"^TCVERSION$", RegexOptions.IgnoreCase);
-			Match helpMinVersionCommand = Regex.Match(pnrSearch, @"^TCMINVERSION$", RegexOptions.IgnoreCase);
-			Match helpCurrentVersionCommand = Regex.Match(pnrSearch, @"^TCLATESTVERSION$", RegexOptions.IgnoreCase);
+			Match sonCommand = Regex.Match(entry, @"^TCSON\/?(?<username>[A-Z-a-z0-9.@_-]+)", RegexOptions.IgnoreCase);
+			Match transactionsCommand = Regex.Match(entry, @"^TCTRANSACTIONS$", RegexOptions.IgnoreCase);
+			Match availableCommand = Regex.Match(entry, @"^TCCREDIT$", RegexOptions.IgnoreCase);
+			Match sofSimpleCommand = Regex.Match(entry, @"^TCSOF$", RegexOptions.IgnoreCase);
+			Match sofExtendedCommand = Regex.Match(entry, @"^TCSOF/(?<username>.*)", RegexOptions.IgnoreCase);
+			Match helpVersionCommand = Regex.Match(entry, @"^TCVERSION$", RegexOptions.IgnoreCase);
+			Match helpMinVersionCommand = Regex.Match(entry, @"^TCMINVERSION$", RegexOptions.IgnoreCase);
+			Match helpLatestVersionCommand = Regex.Match(entry, @"^TCLATESTVERSION$", RegexOptions.IgnoreCase);
 			// This pattern has no end anchor, so it also matches TCHELPSON, TCHELPISSUE and the
 			// other specific help commands. An entry such as TCHELPSOF therefore shows the main
 			// help and then the SOF help, in that order, each one replacing the terminal content.
-			Match helpMainCommand = Regex.Match(pnrSearch, @"^TCHELP", RegexOptions.IgnoreCase);
-			Match helpSonCommand = Regex.Match(pnrSearch, @"^TCHELPSON$", RegexOptions.IgnoreCase);
-			Match helpIssueCommand = Regex.Match(pnrSearch, @"^TCHELPISSUE$", RegexOptions.IgnoreCase);
-			Match helpCreditCommand = Regex.Match(pnrSearch, @"^TCHELPCREDIT$", RegexOptions.IgnoreCase);
-			Match helpTransactionsCommand = Regex.Match(pnrSearch, @"^TCHELPTRANSACTIONS$", RegexOptions.IgnoreCase);
-			Match helpSofCommand = Regex.Match(pnrSearch, @"^TCHELPSOF$", RegexOptions.IgnoreCase);
+			Match helpMainCommand = Regex.Match(entry, @"^TCHELP", RegexOptions.IgnoreCase);
+			Match helpSonCommand = Regex.Match(entry, @"^TCHELPSON$", RegexOptions.IgnoreCase);
+			Match helpIssueCommand = Regex.Match(entry, @"^TCHELPISSUE$", RegexOptions.IgnoreCase);
+			Match helpCreditCommand = Regex.Match(entry, @"^TCHELPCREDIT$", RegexOptions.IgnoreCase);
+			Match helpTransactionsCommand = Regex.Match(entry, @"^TCHELPTRANSACTIONS$", RegexOptions.IgnoreCase);
+			Match helpSofCommand = Regex.Match(entry, @"^TCHELPSOF$", RegexOptions.IgnoreCase);
 			// Catches every entry beginning with TC. It only takes effect when none of the
 			// patterns above set tmpCommandHandled, and then it shows the invalid-command text
 			// instead of passing the entry to the host.
-			Match rejectOtherExpressions = Regex.Match(pnrSearch, @"^TC.*", RegexOptions.IgnoreCase);
+			Match rejectOtherExpressions = Regex.Match(entry, @"^TC.*", RegexOptions.IgnoreCase);
 
 			//Resolve commands with tmpCommandHandled
 			bool tmpCommandHandled = false;
@@ -147,7 +147,7 @@ namespace ConsolidatorPlugin
 				tmpCommandHandled = true;
 			}
 
-			if (helpCurrentVersionCommand.Success)
+			if (helpLatestVersionCommand.Success)
 			{
 				GetProductionLatestVersion();
 				tmpCommandHandled = true;
@@ -911,10 +911,10 @@ namespace ConsolidatorPlugin
 		{
 			SmartParagraph smartParagraph = new SmartParagraph();
 
-			Run gds = new Run("\nCALLANIX Consolidator Plugin" + " \n");
+			Run header = new Run("\nCALLANIX Consolidator Plugin" + " \n");
 			Run commandNotFound = new Run("Invalid command " + command + " \n");
 
-			smartParagraph.Inlines.Add(gds);
+			smartParagraph.Inlines.Add(header);
 			smartParagraph.Inlines.Add(commandNotFound);
 			smartParagraph.Inlines.AddRange(Footer());
 
@@ -947,7 +947,7 @@ namespace ConsolidatorPlugin
 			{
 				Run header = Header();
 				Run newLine = NewLine();
-				Run lineBreak = new Run(" | ");
+				Run separator = new Run(" | ");
 				if (!versionResult.min_version_ok)
 				{
 					smartParagraph.Inlines.Add(header);
@@ -964,7 +964,7 @@ namespace ConsolidatorPlugin
 
 					smartParagraph.Inlines.Add(NewLine());
 					smartParagraph.Inlines.Add(download);
-					smartParagraph.Inlines.Add(lineBreak);
+					smartParagraph.Inlines.Add(separator);
 					smartParagraph.Inlines.Add(help);
 					smartParagraph.Inlines.Add(NewLine());
 					smartParagraph.Inlines.Add(NewLine());
@@ -982,7 +982,7 @@ namespace ConsolidatorPlugin
 
 						smartParagraph.Inlines.Add(NewLine());
 						smartParagraph.Inlines.Add(download);
-						smartParagraph.Inlines.Add(lineBreak);
+						smartParagraph.Inlines.Add(separator);
 						smartParagraph.Inlines.Add(help);
 						smartParagraph.Inlines.Add(NewLine());
 						smartParagraph.Inlines.Add(NewLine());
