@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Resources;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -59,13 +58,9 @@ namespace ConsolidatorPlugin
 		void OnTerminalPreSend(object sender, TerminalEventArgs e)
 		{
 			handler.HandleInputCommand(e);
-			Hyperlink previousLink = new Hyperlink(new Run("Previous"));
-			previousLink.Click += requestTransactionsPrevious;
-			Hyperlink nextLink = new Hyperlink(new Run("Next"));
-			nextLink.Click += requestTransactionsNext;
 
 			TEControl teControl = UIHelper.Instance.CurrentTEControl;
-			Travelport.Smartpoint.Common.HostUserSettings userData = UIHelper.Instance.CurrentTEControl.Connection.HostUserSettings;
+			HostUserSettings userData = teControl.Connection.HostUserSettings;
 			userData.RefreshSessionInformation();
 			userData.RefreshCurrentPcc();
 			string pcc = userData.CurrentPcc;
@@ -316,11 +311,10 @@ namespace ConsolidatorPlugin
 
 		private void GetProductionMinVersion()
 		{
-			string result = "";
 			// base.Version is what gets sent here, while CheckVersion sends Helper.GetDLLVersion.
 			// The two requests may therefore report different version strings.
 			string requestBody = string.Format("version={0}", base.Version);
-			result = API.HTTP_POST(API.HOME_CONTROLLER, API.GET_MIN_VERSION_ACTION, requestBody, 60000);
+			string result = API.HTTP_POST(API.HOME_CONTROLLER, API.GET_MIN_VERSION_ACTION, requestBody, 60000);
 
 			SmartParagraph smartParagraph = new SmartParagraph();
 
@@ -337,9 +331,8 @@ namespace ConsolidatorPlugin
 
 		private void GetProductionLatestVersion()
 		{
-			string result = "";
 			string requestBody = string.Format("version={0}", base.Version);
-			result = API.HTTP_POST(API.HOME_CONTROLLER, API.GET_LATEST_VERSION_ACTION, requestBody, 60000);
+			string result = API.HTTP_POST(API.HOME_CONTROLLER, API.GET_LATEST_VERSION_ACTION, requestBody, 60000);
 
 			SmartParagraph smartParagraph = new SmartParagraph();
 
@@ -375,8 +368,6 @@ namespace ConsolidatorPlugin
 				// duplicate key sent by the service.
 				Resource[] resources = JsonConvert.DeserializeObject<Resource[]>(resultStr);
 
-				ResXResourceWriter resourceWriter = new ResXResourceWriter(@"SmartPointPluginResources.resx");
-
 				if (!string.IsNullOrEmpty(resultStr))
 				{
 					foreach (Resource resource in resources)
@@ -391,7 +382,7 @@ namespace ConsolidatorPlugin
 		{
 			// An empty record locator means no PNR is open. That case is reported to the agent
 			// instead of being sent to the service.
-			string pnr = Travelport.Smartpoint.Helpers.PNR.PnrHelper.Instance.CurrentPnrViewerControl.BookingFile.RecordLocator;
+			string pnr = PnrHelper.Instance.CurrentPnrViewerControl.BookingFile.RecordLocator;
 
 			Version versionResult = CheckVersion();
 			bool versionOk = false;
@@ -578,12 +569,11 @@ namespace ConsolidatorPlugin
 				AccountTransaction[] accountTransaction = JsonConvert.DeserializeObject<AccountTransaction[]>(transactions);
 
 				Run loggedIn = Logged();
-				Run newLine = NewLine();
 				Run header = new Run("Agency Transactions" + " \n");
-				Run newLine1 = NewLine();
+				Run newLine = NewLine();
 				smartParagraph.Inlines.Add(loggedIn);
 				smartParagraph.Inlines.Add(header);
-				smartParagraph.Inlines.Add(newLine1);
+				smartParagraph.Inlines.Add(newLine);
 
 				foreach (AccountTransaction account in accountTransaction)
 				{
@@ -774,11 +764,11 @@ namespace ConsolidatorPlugin
 			Run TransactionsRunText = new Run("how to check transactions" + " \n");
 			Run SofRunText = new Run("how to sign off" + " \n");
 
-			SonRunText.BaselineAlignment = System.Windows.BaselineAlignment.Center;
-			IssueRunText.BaselineAlignment = System.Windows.BaselineAlignment.Center;
-			CreditRunText.BaselineAlignment = System.Windows.BaselineAlignment.Center;
-			TransactionsRunText.BaselineAlignment = System.Windows.BaselineAlignment.Center;
-			SofRunText.BaselineAlignment = System.Windows.BaselineAlignment.Center;
+			SonRunText.BaselineAlignment = BaselineAlignment.Center;
+			IssueRunText.BaselineAlignment = BaselineAlignment.Center;
+			CreditRunText.BaselineAlignment = BaselineAlignment.Center;
+			TransactionsRunText.BaselineAlignment = BaselineAlignment.Center;
+			SofRunText.BaselineAlignment = BaselineAlignment.Center;
 
 			// The logged-in header is chosen from the login form's token, so it changes whenever
 			// the form is replaced.
@@ -834,7 +824,6 @@ namespace ConsolidatorPlugin
 
 			Run newLine21 = NewLine();
 			Run newLine22 = NewLine();
-			Run newLine23 = NewLine();
 			Run header = HelpHeader();
 			Run help = new Run("To know what is the available credit you have at CALLANIX Consolidator, enter the command TCCREDIT and CALLANIX Consolidator will retrieve the credit your sub-agency has available." + " \n");
 

@@ -3,7 +3,6 @@ using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 using System.IO;
-using ConsolidatorPlugin.Common;
 
 namespace ConsolidatorPlugin.Common
 {
