@@ -12,7 +12,7 @@ using Xunit;
 namespace ConsolidatorPlugin.Tests
 {
    /// <summary>
-   /// Jobs that run through the host stand-in alone.
+   /// Commands that run through the host stand-in alone.
    /// </summary>
    public class HostTests
    {

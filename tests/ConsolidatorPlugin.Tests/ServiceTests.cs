@@ -28,7 +28,7 @@ namespace ConsolidatorPlugin.Tests
    }
 
    /// <summary>
-   /// The service-backed jobs, through API with the requests that Plugin sends.
+   /// The service-backed commands, through API with the requests that Plugin sends.
    /// </summary>
    public class ServiceTests : IClassFixture<ServiceFixture>
    {
