@@ -58,7 +58,7 @@ namespace ConsolidatorPlugin.Common
         reader = new StreamReader(stream);
         output = reader.ReadToEnd();
       }
-      catch (Exception ex)
+      catch (Exception)
       {
         if (stream != null)
         {
@@ -69,7 +69,7 @@ namespace ConsolidatorPlugin.Common
           reader.Dispose();
         }
         // Streams are disposed before any exception is rethrown.
-        throw ex;
+        throw;
       }
       
       if (stream != null)
